@@ -200,7 +200,7 @@ namespace LanmeLio.Lifespan
             }
             if (f.Cpu.Win11 == CpuSupport.No) { note = (f.Cpu.ShortName ?? "The processor") + " isn't on Microsoft's Windows 11 list."; return Win11State.NotSupported; }
             if (f.Memory.TotalGb > 0 && f.Memory.TotalGb < 4) { note = "Windows 11 needs 4 GB of memory."; return Win11State.NotSupported; }
-            if (f.Cpu.Win11 == CpuSupport.Unlisted) { note = "The app doesn't know this processor, so check with Microsoft's PC Health Check."; return Win11State.Unknown; }
+            if (f.Cpu.Win11 == CpuSupport.Unknown) { note = "The app doesn't know this processor, so check with Microsoft's PC Health Check."; return Win11State.Unknown; }
             var missing = new List<string>();
             if (f.TpmVersion == 1) { missing.Add("a TPM 2.0 (Windows sees version 1.2)"); }
             else if (f.TpmVersion == 0 && f.TpmKnown) { missing.Add("the firmware TPM switched on in the BIOS setup"); }

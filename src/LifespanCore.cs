@@ -375,7 +375,7 @@ namespace LanmeLio.Lifespan {
             // Every step from Plan sets Tag, which this line lowercases.
             foreach (var s in Parts.Plan(f, a)) t.AppendLine(n++ + ". " + s.Title + " (" + s.Tag.ToLowerInvariant() + "): " + s.Text);
             // The calculator section is left out when there is no result or no advice.
-            if (calc != null && calc.Advice != RepairAdvice.None) {
+            if (calc != null && calc.Advice != RepairAdvice.NeedInput) {
                 t.AppendLine();
                 t.AppendLine("Calculator. " + calc.Headline);
                 t.AppendLine("- Repair: " + calc.RepairText + " over " + calc.RepairYears.ToString("0.#", CultureInfo.InvariantCulture) + " years");

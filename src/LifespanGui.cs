@@ -370,10 +370,10 @@ namespace LanmeLio.Lifespan
                 Ui.TextFit(g, row.Label, T.Small, Palette.Muted, area.Left, top, lbl - T.S(8));
                 Ui.TextFit(g, row.Then, T.Small, Palette.Text, area.Left + lbl, top, col - T.S(8));
                 Ui.TextFit(g, row.Now, T.SmallBold, Palette.Text, area.Left + lbl + col, top, chg - T.S(8));
-                // Change may be null. Tone.None falls back to the muted colour instead of a tone's
+                // Change may be null. Tone.Neutral falls back to the muted colour instead of a tone's
                 // ink.
                 Ui.TextFit(g, row.Change ?? "", T.SmallBold,
-                    row.Tone == Tone.None ? Palette.Muted : Palette.Ink(row.Tone),
+                    row.Tone == Tone.Neutral ? Palette.Muted : Palette.Ink(row.Tone),
                     area.Left + lbl + col + chg, top, rest);
                 y += RowHeight;
             }

@@ -753,16 +753,16 @@ namespace LanmeLio.Lifespan
             f.Cpu = CpuTable.Parse(null);
             f.Drives.Clear();
             a = LifeModel.Assess(f, new UserInput());
-            Check("no age and no processor: says so", a.Verdict == Verdict.Unknown && !a.LifeLo.HasValue && a.LifeText == "unknown");
+            Check("no age and no processor: says so", a.Verdict == Verdict.NotEnoughData && !a.LifeLo.HasValue && a.LifeText == "unknown");
             a = LifeModel.Assess(f, Year(2022));
             Check("the purchase year is enough for an estimate",
-                a.Verdict != Verdict.Unknown && a.LifeLo.HasValue);
+                a.Verdict != Verdict.NotEnoughData && a.LifeLo.HasValue);
 
             // empty report: every number missing
             var empty = new PcFacts { Now = Now, Machine = new MachineInfo() };
             a = LifeModel.Assess(empty, null);
             // The seven parts are always listed, even when every fact is missing.
-            Check("empty facts don't break anything", a.Verdict == Verdict.Unknown && a.Score == null && a.Parts.Count == 7);
+            Check("empty facts don't break anything", a.Verdict == Verdict.NotEnoughData && a.Score == null && a.Parts.Count == 7);
             Check("empty facts: plan and report work",
                 Parts.Plan(empty, a).Count >= 1 && Report.Text(empty, a, null).Length > 200);
 

@@ -189,7 +189,7 @@ namespace LanmeLio.Lifespan {
         // The Windows note is left out when the advice already says replace.
         if (windows != null && windows.Known && !windows.Replaceable && windows.Score < 45 && r.Advice != RepairAdvice.Replace)
           r.Notes.Add("This " + kind + " can't get a Windows version with long support, so the repair buys time, not years. See \"Windows support\" above.");
-        if (a.Verdict == VerdictLevel.Unknown) r.Notes.Add("The app has no age estimate for this " + kind + ", so the years you typed decide the result.");
+        if (a.Verdict == Verdict.NotEnoughData) r.Notes.Add("The app has no age estimate for this " + kind + ", so the years you typed decide the result.");
       }
       return r;
     }

@@ -107,6 +107,7 @@ namespace LanmeLio.Kit
         Good = 1,
         Warn = 2,
         Bad = 3,
-        Info = 4
+        Info = 4,
+        Teal = 5
     }
 }
