@@ -15,7 +15,7 @@ using Row = System.Collections.Generic.Dictionary<string, object>;
 
 namespace LanmeLio.Lifespan {
     // ------------------------------------------------------------ reading this PC
-    // Windows is the host: WMI, the registry, the System event log, DriveInfo and the drives
+    // Windows is the host: WMI, the registry, the System event log and the drives
     // themselves (DiskIo). No serial number, user name or computer name is selected anywhere,
     // as the privacy text promises.
 
@@ -62,9 +62,11 @@ namespace LanmeLio.Lifespan {
             // A UPS shows up as a battery too, so the battery decides only when the chassis type
             // doesn't: chassis 3 (desktop) with a battery is still a desktop.
             m.IsLaptop = chassis.Any(t => Portable.Contains(t)) || (!chassis.Any(t => t > 2) && m.HasBattery);
+            string systemDrive = null;
             Try(() => {
-                var r = One(Cimv2, "SELECT Caption, BuildNumber, TotalVisibleMemorySize FROM Win32_OperatingSystem");
+                var r = One(Cimv2, "SELECT Caption, BuildNumber, TotalVisibleMemorySize, SystemDrive FROM Win32_OperatingSystem");
                 m.OsName = Text(r, "Caption");
+                systemDrive = Text(r, "SystemDrive");
                 f.Build = m.OsBuild = (int)(Long(Get(r, "BuildNumber")) ?? 0);
                 // Kilobytes: 16434564 KB is 16.8 billion bytes.
                 m.TotalRamBytes = (Long(Get(r, "TotalVisibleMemorySize")) ?? 0) * 1024;
@@ -170,11 +172,11 @@ namespace LanmeLio.Lifespan {
                 if (drive.IsNvme) Try(() => DiskIo.ParseNvme(DiskIo.ReadNvmeLog(drive.Number), drive));
                 else if (drive.BusType == 11 || drive.BusType == 3) Try(() => DiskIo.ParseAttributes(DiskIo.ReadAttributes(drive.Number), drive));
             }
+            // The drive Windows runs from ("C:"), as Windows names it.
             Try(() => {
-                var dir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
-                var info = new DriveInfo(Path.GetPathRoot(dir.Length > 0 ? dir : Environment.SystemDirectory));
+                var disk = Query(Cimv2, "SELECT DeviceID, Size, FreeSpace FROM Win32_LogicalDisk").First(r => string.Equals(Text(r, "DeviceID"), systemDrive, StringComparison.OrdinalIgnoreCase));
                 // Both read before either is set, so a failure can't leave a size with no free space.
-                long size = info.TotalSize, free = info.TotalFreeSpace;
+                long size = Long(Get(disk, "Size")) ?? 0, free = Long(Get(disk, "FreeSpace")) ?? 0;
                 f.SystemSize = size; f.SystemFree = free;
             });
 

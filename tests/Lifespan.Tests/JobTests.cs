@@ -22,6 +22,7 @@ namespace LanmeLio.Lifespan.Tests
                 Assert.Contains("% of new", ui.Result.Part(PartId.Battery).Value);
                 Assert.True(ui.Result.Part(PartId.Drive).Known);
                 Assert.Equal(16, f.Memory.TotalGb);
+                Assert.Equal("187 GB free", ui.Result.Part(PartId.Space).Value);
                 Assert.Equal(2, ui.Controls<StatCard>().Count(c => c.Title == "Battery health" || c.Title == "Windows drive"));
                 Assert.NotNull(ui.Card<LifeBarsCard>());
 
