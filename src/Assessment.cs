@@ -85,7 +85,7 @@ namespace LanmeLio.Lifespan
         /// </summary>
         public string ScoreWord
         {
-            get { return !Score.HasValue ? "Not enough data" : Score.Value >= 65 ? "Good" : Score.Value >= 35 ? "Fair" : "Poor"; }
+            get { return ScoreTone == Tone.Good ? "Good" : ScoreTone == Tone.Warn ? "Fair" : ScoreTone == Tone.Bad ? "Poor" : "Not enough data"; }
         }
 
         public Tone ScoreTone

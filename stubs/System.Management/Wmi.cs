@@ -2,7 +2,7 @@
 //
 // Mono's System.Management throws NotImplementedException, so there a check of the PC would find
 // nothing. This library takes its place through MONO_PATH and answers each WQL query the program
-// sends (`SELECT a, b FROM Class` or `SELECT * FROM Class`) from a machine description: a JSON file
+// sends (`SELECT a, b FROM Class`) from a machine description: a JSON file
 // {"namespaces": {"root\\cimv2": {"Win32_Processor": [ {row}, ... ], ...}, ...}}. The file is named
 // by the environment variable LIFESPAN_MACHINE, or else it is machines/laptop.json beside this dll.
 // It holds only the members the program calls. As on Windows, a namespace or class the machine
@@ -92,7 +92,7 @@ namespace System.Management {
 
     // The machine description, read once per query so an edited file counts at the next check.
     static class Machine {
-        static readonly Regex Select = new Regex(@"^\s*SELECT\s+(?<cols>\*|\w+(?:\s*,\s*\w+)*)\s+FROM\s+(?<cls>\w+)\s*$",
+        static readonly Regex Select = new Regex(@"^\s*SELECT\s+(?<cols>\w+(?:\s*,\s*\w+)*)\s+FROM\s+(?<cls>\w+)\s*$",
             RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
         internal static List<ManagementBaseObject> Answer(string scope, string query) {
@@ -106,13 +106,12 @@ namespace System.Management {
             var rows = classes[q.Groups["cls"].Value] as object[] ?? new object[0];
 
             // A selected property the row leaves out is there with no value, as WMI gives a
-            // property that is not set; * gives the row's own properties.
-            var wanted = q.Groups["cols"].Value == "*" ? null : q.Groups["cols"].Value.Split(',').Select(c => c.Trim()).ToList();
+            // property that is not set.
+            var wanted = q.Groups["cols"].Value.Split(',').Select(c => c.Trim()).ToList();
             var found = new List<ManagementBaseObject>();
             foreach (var row in rows.OfType<Dictionary<string, object>>()) {
                 var values = new Dictionary<string, object>(row, StringComparer.OrdinalIgnoreCase);
-                var names = wanted ?? row.Keys.ToList();
-                found.Add(new ManagementBaseObject(names.Select(n => {
+                found.Add(new ManagementBaseObject(wanted.Select(n => {
                     object v;
                     values.TryGetValue(n, out v);
                     return new PropertyData(n, v);

@@ -13,6 +13,7 @@ intptr_t SendMessage(intptr_t hwnd, int msg, intptr_t wparam, const void *lparam
     return 0;
 }
 
+/* The Unicode name, which Mono looks for too when a call is declared with CharSet.Unicode. */
 intptr_t SendMessageW(intptr_t hwnd, int msg, intptr_t wparam, const void *lparam)
 {
     return SendMessage(hwnd, msg, wparam, lparam);

@@ -16,7 +16,7 @@ namespace LanmeLio.Lifespan.Tests
     // The program's window driven as a person would: one UI thread for every test, the window
     // shown on it, buttons clicked and fields typed there, and the test thread waiting for what
     // the window shows.
-    internal sealed class Ui : IDisposable
+    internal sealed class Session : IDisposable
     {
         private static readonly Control Host = StartUiThread();
 
@@ -44,17 +44,17 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         /// <summary>Opens the window on the stand-in's laptop and waits until its first check is shown.</summary>
-        public static Ui Open(params string[] args)
+        public static Session Open(params string[] args)
         {
             return OpenOn(Started.Machine("laptop"), args);
         }
 
-        public static Ui OpenOn(string machine, params string[] args)
+        public static Session OpenOn(string machine, params string[] args)
         {
             Environment.SetEnvironmentVariable("LIFESPAN_MACHINE", machine);
-            var ui = new Ui();
+            var ui = new Session();
             ui.Window = Do(delegate { var w = new MainWindow(args); w.Show(); return w; });
-            ui.Until(delegate { return ui.Controls<CardBase>().Any(c => c is VerdictCard || c is MessageCard); });
+            ui.Until(delegate { return ui.Card<VerdictCard>() != null || ui.Card<MessageCard>() != null; });
             return ui;
         }
 
@@ -94,9 +94,10 @@ namespace LanmeLio.Lifespan.Tests
             }
         }
 
+        /// <summary>The card of exactly this type: the busy card is a MessageCard too, but not a message.</summary>
         public T Card<T>() where T : CardBase
         {
-            return Controls<T>().FirstOrDefault();
+            return Controls<T>().FirstOrDefault(c => c.GetType() == typeof(T));
         }
 
         /// <summary>A private field of the window or one of its cards, as the code set it.</summary>
@@ -109,6 +110,10 @@ namespace LanmeLio.Lifespan.Tests
 
         public Assessment Result { get { return Field<Assessment>(Window, "result"); } }
 
+        public PcFacts Facts { get { return Field<PcFacts>(Window, "facts"); } }
+
+        private static readonly MethodInfo OnClick = typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic);
+
         /// <summary>
         /// Clicks the visible button with this text, as the mouse does. Asynchronously, so a click
         /// that opens a message box doesn't hold the test.
@@ -117,16 +122,14 @@ namespace LanmeLio.Lifespan.Tests
         {
             FlatButton b = Controls<FlatButton>().FirstOrDefault(x => x.Text == text);
             Assert.True(b != null, "No button \"" + text + "\" is shown.");
-            MethodInfo click = typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic);
-            Host.BeginInvoke((MethodInvoker)delegate { click.Invoke(b, new object[] { EventArgs.Empty }); });
+            Host.BeginInvoke((MethodInvoker)delegate { OnClick.Invoke(b, new object[] { EventArgs.Empty }); });
         }
 
         /// <summary>Ticks or unticks a check line of a card, as a click does.</summary>
         public void Tick(CardBase card, string line)
         {
             CheckLine c = Field<CheckLine>(card, line);
-            MethodInfo click = typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic);
-            Do(delegate { click.Invoke(c, new object[] { EventArgs.Empty }); });
+            Do(delegate { OnClick.Invoke(c, new object[] { EventArgs.Empty }); });
         }
 
         /// <summary>Types into a text box of a card and waits past its typing pause.</summary>

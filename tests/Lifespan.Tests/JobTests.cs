@@ -14,9 +14,9 @@ namespace LanmeLio.Lifespan.Tests
         [Fact]
         public void J01_CheckThisPcShowsTheDescribedMachine()
         {
-            using (Ui ui = Ui.Open("--data", Started.TempDir()))
+            using (Session ui = Session.Open("--data", Started.TempDir()))
             {
-                PcFacts f = Ui.Field<PcFacts>(ui.Window, "facts");
+                PcFacts f = ui.Facts;
                 Assert.Equal("Dell Latitude 5430", f.DisplayName);
                 Assert.Equal("Core i5-1245U", f.Cpu.ShortName);
                 Assert.Contains("% of new", ui.Result.Part(PartId.Battery).Value);
@@ -29,7 +29,7 @@ namespace LanmeLio.Lifespan.Tests
                 // A desktop has no battery: Refresh reads the other description, and the battery card gives way to memory.
                 Environment.SetEnvironmentVariable("LIFESPAN_MACHINE", Started.Machine("desktop"));
                 ui.Click("Refresh");
-                ui.Until(delegate { PcFacts now = Ui.Field<PcFacts>(ui.Window, "facts"); return now != null && !now.IsLaptop && ui.Card<VerdictCard>() != null; });
+                ui.Until(delegate { PcFacts now = ui.Facts; return now != null && !now.IsLaptop && ui.Card<VerdictCard>() != null; });
                 Assert.Null(ui.Result.Part(PartId.Battery));
                 Assert.Contains(ui.Controls<StatCard>(), c => c.Title == "Memory");
                 Assert.DoesNotContain(ui.Controls<StatCard>(), c => c.Title == "Battery health");
@@ -39,7 +39,7 @@ namespace LanmeLio.Lifespan.Tests
         [Fact]
         public void J02_DemoShowsItsVerdictAndSwitchesToThisPc()
         {
-            using (Ui ui = Ui.Open("--demo"))
+            using (Session ui = Session.Open("--demo"))
             {
                 Assert.Equal(Verdict.ReplaceBattery, ui.Result.Verdict);
                 Assert.True(ui.Card<NoticeCard>().HasContent);
@@ -48,11 +48,11 @@ namespace LanmeLio.Lifespan.Tests
                 Assert.NotNull(ui.Card<ChartCard>());
 
                 ui.Click("Check my PC");
-                ui.Until(delegate { PcFacts f = Ui.Field<PcFacts>(ui.Window, "facts"); return f != null && !f.Demo && ui.Card<VerdictCard>() != null; });
+                ui.Until(delegate { PcFacts f = ui.Facts; return f != null && !f.Demo && ui.Card<VerdictCard>() != null; });
                 ui.Click("Demo");
-                ui.Until(delegate { PcFacts f = Ui.Field<PcFacts>(ui.Window, "facts"); return f != null && f.Demo && ui.Card<VerdictCard>() != null; });
+                ui.Until(delegate { PcFacts f = ui.Facts; return f != null && f.Demo && ui.Card<VerdictCard>() != null; });
             }
-            using (Ui ui = Ui.Open("--demo", "--demo-case", "failing"))
+            using (Session ui = Session.Open("--demo", "--demo-case", "failing"))
             {
                 Assert.True(ui.Result.Part(PartId.Drive).Urgent);
             }
@@ -62,24 +62,24 @@ namespace LanmeLio.Lifespan.Tests
         public void J03_AnswersChangeTheEstimateAndAreRemembered()
         {
             string data = Started.TempDir();
-            using (Ui ui = Ui.Open("--data", data))
+            using (Session ui = Session.Open("--data", data))
             {
                 AnswersCard answers = ui.Card<AnswersCard>();
                 ui.Type(answers, "year", "2023");
                 ui.Until(delegate { return ui.Result.Age.FromUser; });
-                Assert.Equal("Used for the estimate.", Ui.Field<string>(answers, "note"));
+                Assert.Equal("Used for the estimate.", Session.Field<string>(answers, "note"));
 
                 ui.Type(answers, "year", "1890");
                 ui.Until(delegate { return !ui.Result.Age.FromUser; });
-                Assert.StartsWith("Type a year between 1995 and ", Ui.Field<string>(answers, "note"));
+                Assert.StartsWith("Type a year between 1995 and ", Session.Field<string>(answers, "note"));
 
                 ui.Type(answers, "year", "2024");
                 ui.Tick(answers, "remember");
                 Assert.True(File.Exists(Path.Combine(data, "answers.json")));
             }
-            using (Ui ui = Ui.Open("--data", data))
+            using (Session ui = Session.Open("--data", data))
             {
-                Assert.Equal("2024", Ui.Do(delegate { return ui.Card<AnswersCard>().YearText; }));
+                Assert.Equal("2024", Session.Do(delegate { return ui.Card<AnswersCard>().YearText; }));
                 Assert.True(ui.Result.Age.FromUser);
             }
         }
@@ -87,14 +87,14 @@ namespace LanmeLio.Lifespan.Tests
         [Fact]
         public void J04_CalculatorAdvisesAndSaysWhatItCantRead()
         {
-            using (Ui ui = Ui.Open("--demo"))
+            using (Session ui = Session.Open("--demo"))
             {
                 // The demo's 90 against 700: 60 a year over the default 1.5 years against 116.7 over 6.
-                Assert.Equal(RepairAdvice.Repair, Ui.Field<RepairResult>(ui.Window, "repair").Advice);
+                Assert.Equal(RepairAdvice.Repair, Session.Field<RepairResult>(ui.Window, "repair").Advice);
 
                 ui.Type(ui.Card<CalculatorCard>(), "price", "seven hundred");
-                ui.Until(delegate { return Ui.Field<RepairResult>(ui.Window, "repair").Advice == RepairAdvice.NeedInput; });
-                Assert.Equal("One of the fields can't be read", Ui.Field<RepairResult>(ui.Window, "repair").Headline);
+                ui.Until(delegate { return Session.Field<RepairResult>(ui.Window, "repair").Advice == RepairAdvice.NeedInput; });
+                Assert.Equal("One of the fields can't be read", Session.Field<RepairResult>(ui.Window, "repair").Headline);
             }
         }
 
@@ -102,10 +102,10 @@ namespace LanmeLio.Lifespan.Tests
         public void J05_SavedChecksFillTheHistoryFileAndTheChart()
         {
             string data = Started.TempDir();
-            using (Ui ui = Ui.Open("--data", data))
+            using (Session ui = Session.Open("--data", data))
             {
                 ui.Click("Save this check");
-                ui.Until(delegate { return Ui.Field<bool>(ui.Window, "savedNow"); });
+                ui.Until(delegate { return Session.Field<bool>(ui.Window, "savedNow"); });
                 Assert.Single(Json.Arr(Json.Parse(File.ReadAllText(Path.Combine(data, "history.json"))), "checks"));
                 Assert.Null(ui.Card<ChartCard>());
 
@@ -118,21 +118,21 @@ namespace LanmeLio.Lifespan.Tests
         [Fact]
         public void J06_CompareAnotherCheckAndDeleteItAfterConfirming()
         {
-            using (Ui ui = Ui.Open("--demo"))
+            using (Session ui = Session.Open("--demo"))
             {
-                string first = Ui.Field<string>(ui.Window, "comparedId");
+                string first = Session.Field<string>(ui.Window, "comparedId");
                 ui.Click("Compare");
-                ui.Until(delegate { return Ui.Field<string>(ui.Window, "comparedId") != first; });
-                string compared = Ui.Field<string>(ui.Window, "comparedId");
+                ui.Until(delegate { return Session.Field<string>(ui.Window, "comparedId") != first; });
+                string compared = Session.Field<string>(ui.Window, "comparedId");
 
                 ui.Click("Delete this check");
                 Assert.Contains("can't be undone", ui.Answer("Cancel"));
-                Assert.Equal(3, Ui.Field<System.Collections.Generic.List<SavedCheck>>(ui.Window, "demoChecks").Count);
+                Assert.Equal(3, Session.Field<System.Collections.Generic.List<SavedCheck>>(ui.Window, "demoChecks").Count);
 
                 ui.Click("Delete this check");
                 ui.Answer("OK");
                 ui.Until(delegate { return ui.Card<CompareCard>() == null; });
-                Assert.DoesNotContain(Ui.Field<System.Collections.Generic.List<SavedCheck>>(ui.Window, "demoChecks"), c => c.Id == compared);
+                Assert.DoesNotContain(Session.Field<System.Collections.Generic.List<SavedCheck>>(ui.Window, "demoChecks"), c => c.Id == compared);
             }
         }
 
@@ -149,11 +149,11 @@ namespace LanmeLio.Lifespan.Tests
         [Fact]
         public void J08_CopySummaryPutsTheReportOnTheClipboard()
         {
-            using (Ui ui = Ui.Open("--demo"))
+            using (Session ui = Session.Open("--demo"))
             {
                 ui.Click("Copy summary");
                 ui.Until(delegate { return Clipboard.ContainsText(); });
-                Assert.StartsWith("Laptop lifespan check", Ui.Do(delegate { return Clipboard.GetText(); }));
+                Assert.StartsWith("Laptop lifespan check", Session.Do(delegate { return Clipboard.GetText(); }));
             }
         }
 
@@ -161,7 +161,7 @@ namespace LanmeLio.Lifespan.Tests
         public void J09_ALinkThatCantOpenIsShown()
         {
             // This machine has no browser, so opening the battery shop fails and says so.
-            using (Ui ui = Ui.Open("--demo"))
+            using (Session ui = Session.Open("--demo"))
             {
                 ui.Click("Find the battery");
                 string shown = ui.Answer("OK");
@@ -201,7 +201,7 @@ namespace LanmeLio.Lifespan.Tests
             // A processor name whose digits aren't ASCII makes the processor table throw inside the check.
             string machine = Path.Combine(Started.TempDir(), "odd.json");
             File.WriteAllText(machine, File.ReadAllText(Started.Machine("laptop")).Replace("i5-1245U", "i5-\u0661\u0662\u0664\u0665U"));
-            using (Ui ui = Ui.OpenOn(machine, "--data", Started.TempDir()))
+            using (Session ui = Session.OpenOn(machine, "--data", Started.TempDir()))
             {
                 MessageCard first = ui.Card<MessageCard>();
                 Assert.NotNull(first);
@@ -209,7 +209,7 @@ namespace LanmeLio.Lifespan.Tests
                 ui.Until(delegate { MessageCard again = ui.Card<MessageCard>(); return again != null && again != first; });
                 ui.Click("Show demo");
                 ui.Until(delegate { return ui.Card<VerdictCard>() != null; });
-                Assert.True(Ui.Field<PcFacts>(ui.Window, "facts").Demo);
+                Assert.True(ui.Facts.Demo);
             }
         }
     }

@@ -25,15 +25,7 @@ namespace LanmeLio.Kit
             {
                 raw = new JavaScriptSerializer().DeserializeObject(text);
             }
-            catch (ArgumentException e)
-            {
-                throw new FormatException("The text is not valid JSON: " + e.Message, e);
-            }
-            catch (InvalidOperationException e)
-            {
-                throw new FormatException("The text is not valid JSON: " + e.Message, e);
-            }
-            catch (OverflowException e)
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is OverflowException)
             {
                 throw new FormatException("The text is not valid JSON: " + e.Message, e);
             }
@@ -71,8 +63,7 @@ namespace LanmeLio.Kit
         public static double? Num(object o, string key)
         {
             object v = Get(o, key);
-            if (v is int || v is long || v is double || v is decimal || v is float
-                || v is short || v is byte || v is uint || v is ulong)
+            if (v is int || v is long || v is double || v is decimal)
             {
                 return System.Convert.ToDouble(v, C);
             }
@@ -116,15 +107,15 @@ namespace LanmeLio.Kit
             var s = v as string;
             if (s != null) { WriteString(b, s); return; }
             if (v is bool) { b.Append((bool)v ? "true" : "false"); return; }
-            if (v is double || v is float)
+            if (v is double)
             {
-                double d = System.Convert.ToDouble(v, C);
+                double d = (double)v;
                 // JSON has no NaN or infinity. null keeps the file readable; the reader then
                 // sees a missing number.
                 b.Append(double.IsNaN(d) || double.IsInfinity(d) ? "null" : d.ToString("R", C));
                 return;
             }
-            if (v is int || v is long || v is decimal || v is short || v is byte || v is uint || v is ulong)
+            if (v is int || v is long || v is decimal)
             {
                 b.Append(System.Convert.ToString(v, C));
                 return;

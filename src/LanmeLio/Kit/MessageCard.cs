@@ -9,7 +9,7 @@ namespace LanmeLio.Kit
     /// The one card of a page that reports something instead of showing results: a status icon,
     /// a title, a text and a row of action buttons under the text.
     /// </summary>
-    internal sealed class MessageCard : CardBase
+    internal class MessageCard : CardBase
     {
         private readonly Tone tone;
         private readonly string heading, text;
@@ -35,7 +35,7 @@ namespace LanmeLio.Kit
             if (window != null) window.Relayout();
         }
 
-        private int IconSize { get { return T.S(40); } }
+        protected int IconSize { get { return T.S(40); } }
         private int TextLeft { get { return Pad + IconSize + T.S(16); } }
 
         // The 80 px floor keeps the wrap width positive on a very narrow card.
@@ -79,9 +79,15 @@ namespace LanmeLio.Kit
             }
         }
 
+        /// <summary>The tone's status icon; a busy card turns a spinner here instead.</summary>
+        protected virtual void PaintIcon(Graphics g, RectangleF box)
+        {
+            Ui.StatusIcon(g, tone, box);
+        }
+
         protected override void PaintContent(Graphics g)
         {
-            Ui.StatusIcon(g, tone, new RectangleF(Pad, Pad, IconSize, IconSize));
+            PaintIcon(g, new RectangleF(Pad, Pad, IconSize, IconSize));
             int w = TextWidth(Width);
             int y = Pad;
             int hh = Ui.WrappedHeight(heading, T.Big, w);
