@@ -57,7 +57,8 @@ namespace LanmeLio.Lifespan
                 Set(f, "Intel Core Ultra (Series " + series + ")", y, CpuSupport.Yes, false);
                 return;
             }
-            if (Regex.IsMatch(n, @"\bi3-n\d{3}\b") || Regex.IsMatch(n, @"\bn(50|95|97|100|200)\b"))
+            // i3-N350 and i3-N355 are the 2025 parts below, so this branch leaves them out.
+            if (Regex.IsMatch(n, @"\bi3-n(?!35[05]\b)\d{3}\b") || Regex.IsMatch(n, @"\bn(50|95|97|100|200)\b"))
             {
                 Set(f, "Intel N-series", 2023, CpuSupport.Yes, true); return;
             }

@@ -200,6 +200,7 @@ namespace LanmeLio.Lifespan
             Cpu("Intel(R) Core(TM) Ultra X9 388H", 2026, CpuSupport.Yes);
             Cpu("Intel(R) Core(TM) 5 120U", 2024, CpuSupport.Yes);
             Cpu("Intel(R) N100", 2023, CpuSupport.Yes);
+            Cpu("Intel(R) Core(TM) i3-N355", 2025, CpuSupport.Yes);
             Cpu("Intel(R) Celeron(R) N4020 CPU @ 1.10GHz", 2020, CpuSupport.Yes);
             Cpu("Intel(R) Celeron(R) CPU N3350 @ 1.10GHz", 2016, CpuSupport.No);
 

@@ -289,10 +289,10 @@ namespace LanmeLio.Lifespan
                 // The file is written without a byte-order mark. Reading with Encoding.UTF8
                 // accepts the file either way.
                 System.IO.File.WriteAllText(tmp, text, new UTF8Encoding(false));
-                // On .NET Framework, File.Move will not overwrite an existing file, so the old
-                // file has to go first.
-                if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
-                System.IO.File.Move(tmp, path);
+                // On .NET Framework, File.Move will not overwrite an existing file. File.Replace
+                // swaps the old file for the new one in one step, so the path never goes missing.
+                if (System.IO.File.Exists(path)) System.IO.File.Replace(tmp, path, null);
+                else System.IO.File.Move(tmp, path);
                 return true;
             }
             catch (System.IO.IOException e) { KitProgram.LogError(e); }
