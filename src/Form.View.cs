@@ -180,7 +180,7 @@ namespace LanmeLio.Lifespan
 
             // Years are clamped to 0..12 before scaling; with a 600 px plot, 3 years lands 150 px
             // in, and 15 years sits on the 12+ line at 600.
-            Func<double, float> xAt = v => plot.Left + (float)(Math.Max(0, Math.Min(12, v)) / 12.0 * plot.Width);
+            Func<double, float> xAt = v => plot.Left + (float)(Math.Max(0, Math.Min(LifeModel.MaxYears, v)) / LifeModel.MaxYears * plot.Width);
 
             // The expected range first, so the bars are drawn over the top of it rather than dimmed by it.
             if (lo.HasValue && hi.HasValue)
@@ -191,12 +191,12 @@ namespace LanmeLio.Lifespan
                     g.FillRectangle(fill, x1, plot.Top, x2 - x1, plot.Height);
             }
             using (Pen grid = new Pen(Palette.Track))
-                for (int v = 0; v <= 12; v += 2)
+                for (int v = 0; v <= LifeModel.MaxYears; v += 2)
                 {
                     float x = xAt(v);
                     g.DrawLine(grid, x, plot.Top, x, plot.Bottom);
                     // The last tick reads "12+" because anything longer is clamped onto it.
-                    string axis = v == 12 ? "12+ years" : v.ToString(CultureInfo.InvariantCulture);
+                    string axis = v == LifeModel.MaxYears ? "12+ years" : v.ToString(CultureInfo.InvariantCulture);
                     Size sz = Ui.Measure(axis, T.Small);
                     // The 0 label is left-aligned at its tick so it does not spill past the plot's
                     // left edge.

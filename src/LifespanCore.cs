@@ -261,75 +261,75 @@ namespace LanmeLio.Lifespan {
             var sysd = f.SystemDrive;
 
             if (drv.Urgent) {
-                steps.Add(new PlanStep { Tone = Tone.Bad, Glyph = "\uE7BA", Title = "Back up your files today", Tag = "Do this first",
+                steps.Add(new PlanStep { Tone = Tone.Bad, Glyph = Glyphs.Warning, Title = "Back up your files today", Tag = "Do this first",
                     Text = "Copy documents and photos to an external drive or cloud storage before anything else. A drive that reports a problem can stop at any time." });
             }
             // When replacement is due, drive and memory upgrades are dropped and the battery step
             // is softened to "only if you keep it".
             var retiring = a.Verdict == Verdict.ReplaceSoon;
             if (retiring) {
-                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = "\uE7F8", Title = "Start looking for a replacement", Tag = "Within the year",
+                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = Glyphs.Computer, Title = "Start looking for a replacement", Tag = "Within the year",
                     Text = "You don't have to hurry if it still works. Avoid expensive repairs, keep backups and compare new models while you have time to choose.",
-                    Button = "Compare new laptops", ButtonGlyph = "\uE7BF", Url = NewLaptopUrl() });
+                    Button = "Compare new laptops", ButtonGlyph = Glyphs.Cart, Url = NewLaptopUrl() });
             }
 
             if (bat != null && bat.PaidFix) {
-                steps.Add(new PlanStep { Tone = retiring ? Tone.Neutral : Tone.Info, Glyph = "\uE850", Title = "Replace the battery", Tag = retiring ? "Only if you keep it" : "Due now",
+                steps.Add(new PlanStep { Tone = retiring ? Tone.Neutral : Tone.Info, Glyph = Glyphs.Battery, Title = "Replace the battery", Tag = retiring ? "Only if you keep it" : "Due now",
                     Text = "Match the part number, the voltage and the connector of the old one. If it bulges or the touchpad lifts, stop charging and have it removed by a professional.",
-                    Button = "Find the battery", ButtonGlyph = "\uE7BF", Url = BatteryUrl(f) });
+                    Button = "Find the battery", ButtonGlyph = Glyphs.Cart, Url = BatteryUrl(f) });
             } else if (bat != null && f.Batteries.Count == 0) {
-                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = "\uE850", Title = "Find out why no battery is seen", Tag = "Check",
+                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = Glyphs.Battery, Title = "Find out why no battery is seen", Tag = "Check",
                     Text = "Shut down, unplug the charger, hold the power button for 30 seconds and start again. If Windows still sees none, the battery is disconnected or dead.",
-                    Button = "Battery Analyzer", ButtonGlyph = "\uE774", Url = AppInfo.SiteUrl("/battery-analyzer") });
+                    Button = "Battery Analyzer", ButtonGlyph = Glyphs.Globe, Url = AppInfo.SiteUrl("/battery-analyzer") });
             } else if (bat != null && bat.Known && bat.Hi.HasValue && bat.Hi.Value <= 2) {
-                steps.Add(new PlanStep { Tone = Tone.Info, Glyph = "\uE850", Title = "Plan a battery in the next " + (bat.Hi.Value <= 1 ? "year" : "two years"), Tag = "Later",
+                steps.Add(new PlanStep { Tone = Tone.Info, Glyph = Glyphs.Battery, Title = "Plan a battery in the next " + (bat.Hi.Value <= 1 ? "year" : "two years"), Tag = "Later",
                     Text = "Batteries are easier to find while a model is still common. Keep the charge between 20% and 80% where you can: it slows down wear.",
-                    Button = "See the battery", ButtonGlyph = "\uE7BF", Url = BatteryUrl(f) });
+                    Button = "See the battery", ButtonGlyph = Glyphs.Cart, Url = BatteryUrl(f) });
             }
 
             if (win.FreeFix) {
                 var unsupported = a.Win11 == Win11State.NotSupported;
-                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = "\uEA18",
+                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = Glyphs.Shield,
                     Title = unsupported ? "Enroll in Extended Security Updates" : (a.Release.Major == 11 ? "Update to Windows 11 26H2" : "Move to Windows 11"), Tag = unsupported ? "Security" : "Free",
                     Text = unsupported
                         ? "Without them Windows 10 gets no security fixes. Enrollment is in Windows Update, for PCs on version 22H2. Work and school PCs get them through their organization."
                         : (a.Release.Major == 11 ? "An old version gets no security fixes. Windows Update offers the new one when your PC is ready for it."
                            : "Back up first, then check for the upgrade in Windows Update. " + (a.Win11 == Win11State.Settings ? "Switch on what is missing in the BIOS setup before that." : "Your files and programs stay.")),
-                    Button = "Open Windows Update", ButtonGlyph = "\uE713", Url = "ms-settings:windowsupdate" });
+                    Button = "Open Windows Update", ButtonGlyph = Glyphs.Settings, Url = "ms-settings:windowsupdate" });
             }
 
             // Skipped when retiring even if urgent. The backup step still appears in that case.
             if (drv.PaidFix && drv.Replaceable && !retiring) {
-                steps.Add(new PlanStep { Tone = drv.Urgent ? Tone.Info : Tone.Warn, Glyph = "\uEDA2",
+                steps.Add(new PlanStep { Tone = drv.Urgent ? Tone.Info : Tone.Warn, Glyph = Glyphs.HardDrive,
                     Title = drv.Urgent ? "Replace the drive" : (sysd != null && sysd.IsHdd ? "Swap the hard disk for an SSD" : "Replace the worn SSD"), Tag = drv.Urgent ? "Due now" : "Worth it",
                     Text = "Windows can be copied to the new drive, so nothing has to be installed again. Check the size and type your " + f.Device + " takes before you buy.",
-                    Button = "See SSDs that fit", ButtonGlyph = "\uE7BF", Url = SsdUrl(f) });
+                    Button = "See SSDs that fit", ButtonGlyph = Glyphs.Cart, Url = SsdUrl(f) });
             }
 
             // Offered only below a memory score of 75, and only when memory can be replaced.
             if (mem.Known && mem.Replaceable && mem.Score < 75 && !retiring) {
-                steps.Add(new PlanStep { Tone = mem.PaidFix ? Tone.Warn : Tone.Teal, Glyph = "\uE964",
+                steps.Add(new PlanStep { Tone = mem.PaidFix ? Tone.Warn : Tone.Teal, Glyph = Glyphs.Memory,
                     Title = mem.PaidFix ? "Add memory" : "More memory would help it last", Tag = mem.PaidFix ? "Worth it" : "Optional",
                     Text = "16 GB is a comfortable amount today. " + (f.Memory.SolderedGb > 0 ? "Part of the memory is soldered, so check that there is a free slot." : "Match the type and check how many slots are free."),
-                    Button = "Find compatible RAM", ButtonGlyph = "\uE7BF", Url = RamUrl(f) });
+                    Button = "Find compatible RAM", ButtonGlyph = Glyphs.Cart, Url = RamUrl(f) });
             }
 
             if (spc.Known && spc.FreeFix) {
-                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = "\uEDA2", Title = "Free up space", Tag = "Free",
+                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = Glyphs.HardDrive, Title = "Free up space", Tag = "Free",
                     Text = "Empty the recycle bin, remove programs you don't use and move videos to another drive." + (sysd != null && sysd.SizeBytes < 260e9 && sysd.Kind != "eMMC storage" ? " A bigger SSD solves it for good." : ""),
-                    Button = "Open Storage settings", ButtonGlyph = "\uE713", Url = "ms-settings:storagesense" });
+                    Button = "Open Storage settings", ButtonGlyph = Glyphs.Settings, Url = "ms-settings:storagesense" });
             }
 
             // Three or more incidents are needed. Blue screens change the wording, not the
             // threshold.
             if (sta.Known && f.Crashes.Incidents >= 3) {
-                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = "\uE7BA", Title = "Find out why it restarts", Tag = "Before any repair",
+                steps.Add(new PlanStep { Tone = Tone.Warn, Glyph = Glyphs.Warning, Title = "Find out why it restarts", Tag = "Before any repair",
                     Text = f.Crashes.Incidents + " unexpected restarts in 30 days. " + (f.Crashes.BlueScreens == 0 ? "If they match power cuts, the " + f.Device + " is fine" + (f.IsLaptop ? "" : " and a UPS stops them") + ". Otherwise the" : "The") + " cause can be a driver, heat, memory or power, and some of these cost nothing to fix.",
-                    Button = "Crash Analyzer", ButtonGlyph = "\uE774", Url = AppInfo.SiteUrl("/apps/crash-analyzer") });
+                    Button = "Crash Analyzer", ButtonGlyph = Glyphs.Globe, Url = AppInfo.SiteUrl("/apps/crash-analyzer") });
             }
 
             // Always last.
-            steps.Add(new PlanStep { Tone = Tone.Good, Glyph = "\uE9CA", Title = f.IsLaptop ? "Care that adds time" : "Keep it clean and cool", Tag = "Free",
+            steps.Add(new PlanStep { Tone = Tone.Good, Glyph = Glyphs.Fan, Title = f.IsLaptop ? "Care that adds time" : "Keep it clean and cool", Tag = "Free",
                 Text = f.IsLaptop ? "Clean the vents once a year, don't block them on a bed or sofa, carry it closed and asleep or off, and don't leave it at 100% on the charger all the time."
                      : "Once a year, shut down, unplug and blow the dust out of the case and the vents. Leave space around it." });
             return steps;

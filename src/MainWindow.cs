@@ -53,9 +53,9 @@ namespace LanmeLio.Lifespan
             InitialSize = new Size(1240, 880);
             PrivacyText = "Laptop Lifespan Checker reads the model, processor, memory, battery, drive health, Windows version and, if you leave it ticked, the crash events of the last 30 days. It changes nothing and uploads nothing. No serial numbers, user names or computer names are read. Checks are saved on this PC only when you click Save, and your answers only when you tick Remember. Links open lanmelio.com in your browser.";
 
-            AddHeaderButton("Refresh", "\uE72C", ButtonKind.Secondary, "Check again (F5)", Start);
-            demoButton = AddHeaderButton(demo ? "My PC" : "Demo", demo ? "\uE7F8" : "\uE768", ButtonKind.Secondary, "Switch between sample data and this PC", ToggleDemo);
-            AddHeaderButton("Copy summary", "\uE8C8", ButtonKind.Secondary, "Copy the result as text", CopySummary);
+            AddHeaderButton("Refresh", Glyphs.Refresh, ButtonKind.Secondary, "Check again (F5)", Start);
+            demoButton = AddHeaderButton(demo ? "My PC" : "Demo", demo ? Glyphs.Computer : Glyphs.Play, ButtonKind.Secondary, "Switch between sample data and this PC", ToggleDemo);
+            AddHeaderButton("Copy summary", Glyphs.Copy, ButtonKind.Secondary, "Copy the result as text", CopySummary);
             AddStandardButtons(SitePath);
 
             notice = new NoticeCard(T);
@@ -118,7 +118,7 @@ namespace LanmeLio.Lifespan
             // When Parse returns the shared Analyzer style, this app uses its own gauge mark in
             // teal and violet instead.
             if (!ReferenceEquals(style, MarkStyle.Analyzer)) return style;
-            return new MarkStyle(MarkGlyph.Gauge, Color.FromArgb(13, 148, 136), Color.FromArgb(124, 58, 237));
+            return new MarkStyle(MarkGlyph.Gauge, Palette.Teal, Color.FromArgb(124, 58, 237));
         }
 
         protected override void OnShown(EventArgs e)
@@ -139,7 +139,7 @@ namespace LanmeLio.Lifespan
             // Sample inputs: a quote of 90, a price of 700, and the repair assumed to cover every
             // paid fix.
             answers.Load(string.Empty, false, true, false);
-            calculator.Load("90", "700", string.Empty, string.Empty, true, null);
+            calculator.Load(DemoData.Quote, DemoData.Price, string.Empty, string.Empty, true, null);
             calculator.CoversAll = true;
             // With lastRepairYears cleared, the next Reassess may put its default into the emptied
             // repair-years field.
@@ -192,7 +192,7 @@ namespace LanmeLio.Lifespan
         private void ToggleDemo()
         {
             demo = !demo;
-            demoButton.Glyph = demo ? "\uE7F8" : "\uE768";
+            demoButton.Glyph = demo ? Glyphs.Computer : Glyphs.Play;
             Header.Relabel(demoButton, demo ? "My PC" : "Demo");
             // Dropping facts stops answer changes made while loading from reassessing the previous
             // source's data. Compared ids belong to the other history, so they are cleared too.
@@ -248,8 +248,8 @@ namespace LanmeLio.Lifespan
                     KitProgram.LogError(ex);
                     SetSubtitle("Something went wrong");
                     MessageCard msg = ShowMessage(Tone.Bad, "Could not check this PC", ex.Message);
-                    msg.AddAction("Try again", ButtonKind.Primary, "\uE72C", Start);
-                    msg.AddAction("Show demo", ButtonKind.Secondary, "\uE768", ShowDemo);
+                    msg.AddAction("Try again", ButtonKind.Primary, Glyphs.Refresh, Start);
+                    msg.AddAction("Show demo", ButtonKind.Secondary, Glyphs.Play, ShowDemo);
                     ContentReady();
                 });
         }
@@ -296,7 +296,7 @@ namespace LanmeLio.Lifespan
 
             whyCard.SetItems(r.Reasons.Select(delegate(string s)
             {
-                return new Item(Tone.Info, Head(s), Tail(s)) { Glyph = "\uE946" };
+                return new Item(Tone.Info, Head(s), Tail(s)) { Glyph = Glyphs.Info };
             }));
 
             RenderAge(f, r);
@@ -501,13 +501,13 @@ namespace LanmeLio.Lifespan
         {
             switch (id)
             {
-                case PartId.Body: return "\uE7F8";
-                case PartId.Processor: return "\uE950";
-                case PartId.Windows: return "\uEA18";
-                case PartId.Battery: return "\uE850";
-                case PartId.Memory: return "\uE964";
-                case PartId.Stability: return "\uE7BA";
-                default: return "\uEDA2";
+                case PartId.Body: return Glyphs.Computer;
+                case PartId.Processor: return Glyphs.Processor;
+                case PartId.Windows: return Glyphs.Shield;
+                case PartId.Battery: return Glyphs.Battery;
+                case PartId.Memory: return Glyphs.Memory;
+                case PartId.Stability: return Glyphs.Warning;
+                default: return Glyphs.HardDrive;
             }
         }
 
@@ -550,7 +550,7 @@ namespace LanmeLio.Lifespan
                     : Fmt.WattHours(pack.FullMWh.Value / 1000.0) + " of " + Fmt.WattHours(pack.DesignMWh.Value / 1000.0);
                 items.Add(new Item(Tone.Neutral, "Battery " + (n + 1) + (pack.Name == null ? "" : " · " + pack.Name),
                     cap + (pack.Cycles == null ? "" : " · " + pack.Cycles + " cycles"))
-                { Glyph = "\uE850", Value = h.HasValue ? Math.Round(h.Value).ToString("0", C) + "%" : "—" });
+                { Glyph = Glyphs.Battery, Value = h.HasValue ? Math.Round(h.Value).ToString("0", C) + "%" : "—" });
             }
         }
 
@@ -580,7 +580,7 @@ namespace LanmeLio.Lifespan
             {
                 Item i = new Item(Tone.Neutral, s.Title, s.Text);
                 i.Value = s.Value;
-                i.Glyph = s.Id == "user" ? "\uE734" : s.Id == "cpu" ? "\uE950" : s.Id == "drive" ? "\uEDA2" : s.Id == "windows" ? "\uE7F4" : "\uE713";
+                i.Glyph = s.Id == "user" ? Glyphs.Star : s.Id == "cpu" ? Glyphs.Processor : s.Id == "drive" ? Glyphs.HardDrive : s.Id == "windows" ? Glyphs.Display : Glyphs.Settings;
                 if (s.Trust != Confidence.None)
                     i.Chip(s.Trust + " confidence", s.Trust == Confidence.High ? Tone.Good : s.Trust == Confidence.Medium ? Tone.Info : Tone.Neutral);
                 i.Chip(s.Used ? "Used" : (s.Trust == Confidence.None ? "Not used" : "Hint only"), s.Used ? Tone.Good : Tone.Neutral);
@@ -652,13 +652,13 @@ namespace LanmeLio.Lifespan
             Item save = new Item(Tone.Info, savedNow ? "This check is saved" : "Save this check",
                 savedNow ? "Run the app again in a few months and compare."
                     : "Keeps the result on this PC" + (demo ? " (in the demo nothing is written to the disk)" : "") + ". No model name, serial number or user name is stored.");
-            save.Glyph = "\uE74E";
-            if (!savedNow) save.WithAction("Save this check", "\uE74E", SaveCheck);
+            save.Glyph = Glyphs.Save;
+            if (!savedNow) save.WithAction("Save this check", Glyphs.Save, SaveCheck);
             items.Add(save);
 
             Item export = new Item(Tone.Info, "Export the summary", "Saves the verdict, the parts and the plan as a text file you choose, for yourself or a repair shop.");
-            export.Glyph = "\uE896";
-            items.Add(export.WithAction("Save as text…", "\uE896", ExportText));
+            export.Glyph = Glyphs.Download;
+            items.Add(export.WithAction("Save as text…", Glyphs.Download, ExportText));
             // At most 12 rows, in the history's own order. The demo inserts new saves at the
             // front.
             foreach (SavedCheck c in History.Take(12))
@@ -666,12 +666,12 @@ namespace LanmeLio.Lifespan
                 // A per-iteration copy so each Compare button uses its own check.
                 SavedCheck captured = c;
                 Item i = new Item(Tone.Neutral, c.Time.ToString("d MMM yyyy", C), c.Verdict);
-                i.Glyph = "\uE823";
+                i.Glyph = Glyphs.Clock;
                 if (c.Score != null) i.Chip("Condition " + c.Score.Value, Tone.Neutral);
                 if (c.BatteryHealth != null) i.Chip("Battery " + Math.Round(c.BatteryHealth.Value).ToString("0", C) + "%", Tone.Neutral);
                 if (c.Life != null) i.Chip("Life " + c.Life, Tone.Neutral);
                 if (c.Id == comparedId) i.Chip("Compared below", Tone.Info);
-                else i.WithAction("Compare", "\uE9D2", delegate { Compare(captured.Id); });
+                else i.WithAction("Compare", Glyphs.Chart, delegate { Compare(captured.Id); });
                 items.Add(i);
             }
             historyCard.TitleNote = History.Count == 0 ? "no saved checks yet" : Fmt.Plural(History.Count, "saved check", "saved checks");
@@ -706,7 +706,7 @@ namespace LanmeLio.Lifespan
             series.Add(new ChartSeries("Condition score", Palette.Indigo,
                 pts.Select(delegate(SavedCheck p) { return p.Score == null ? double.NaN : (double)p.Score.Value; }).ToList()));
             chart.SetData(series, pts.Select(delegate(SavedCheck p) { return p.Time.ToString("MMM yy", C); }).ToList());
-            chart.SetLines(facts.IsLaptop ? new ChartLine[] { new ChartLine(60, "battery due", Palette.Amber) } : null);
+            chart.SetLines(facts.IsLaptop ? new ChartLine[] { new ChartLine(LifeModel.BatteryReplaceAt, "battery due", Palette.Amber) } : null);
         }
 
         private void SaveCheck()

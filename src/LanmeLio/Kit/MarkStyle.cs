@@ -12,7 +12,7 @@ namespace LanmeLio.Kit
         /// choose its own mark instead.
         /// </summary>
         public static readonly MarkStyle Analyzer =
-            new MarkStyle(MarkGlyph.Magnifier, Color.FromArgb(79, 70, 229), Color.FromArgb(245, 158, 11));
+            new MarkStyle(MarkGlyph.Magnifier, Palette.Indigo, Color.FromArgb(245, 158, 11));
 
         public MarkStyle(MarkGlyph glyph, Color back, Color accent)
         {
