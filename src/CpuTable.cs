@@ -266,7 +266,7 @@ namespace LanmeLio.Lifespan
                 // The small families count as entry-level and also take 2015 instead of 2014 for
                 // series 7.
                 bool small = fam == "a4" || fam == "a6" || fam == "e1" || fam == "e2";
-                int? y = default(int?);
+                int? y = null;
                 // FX parts are dated only when the suffix is "p". Unsuffixed FX names keep a null
                 // year.
                 if (fam != "fx" || a.Groups[4].Value == "p")

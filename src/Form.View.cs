@@ -285,8 +285,8 @@ namespace LanmeLio.Lifespan
                 debounce.Stop();
                 Raise();
             };
-            crashes.CheckedChanged += new Action(Raise);
-            esu.CheckedChanged += new Action(Raise);
+            crashes.CheckedChanged += Raise;
+            esu.CheckedChanged += Raise;
             // Toggling remember raises only RememberChanged, never Changed, so it does not trigger
             // a recalculation.
             remember.CheckedChanged += delegate { if (RememberChanged != null) RememberChanged(); };

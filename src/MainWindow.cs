@@ -323,7 +323,7 @@ namespace LanmeLio.Lifespan
             cards.Add(score);
             cards.Add(statAge);
             // Laptops show battery health in this slot and desktops show memory.
-            cards.Add(f.IsLaptop ? (CardBase)statBattery : statMemory);
+            cards.Add(f.IsLaptop ? statBattery : statMemory);
             cards.Add(statDrive);
             cards.Add(statWindows);
             if (bars.HasRows) cards.Add(bars);
@@ -356,7 +356,7 @@ namespace LanmeLio.Lifespan
 
         private CardBase LeadsWith(string view)
         {
-            return view == "years" ? (CardBase)bars
+            return view == "years" ? bars
                 : view == "plan" ? planCard
                 : view == "parts" ? partsCard
                 : view == "calculator" ? calculator
@@ -561,7 +561,7 @@ namespace LanmeLio.Lifespan
             {
                 Item i = new Item(p.Tone, p.Title, p.Text);
                 i.Glyph = p.Glyph;
-                i.Chip(p.Tag, p.Tone == Tone.Good ? Tone.Good : p.Tone);
+                i.Chip(p.Tag, p.Tone);
                 if (p.Url != null)
                 {
                     // Copied into a local so each step's button opens its own URL.
@@ -636,7 +636,7 @@ namespace LanmeLio.Lifespan
             newCta.PrimaryAction = delegate { Links.Open(this, Parts.NewLaptopUrl()); };
             guideCta.Set("How long do laptops last?",
                 "The lanmelio.com guide to the average life of a laptop, what ends it and what makes it longer.",
-                "Open the guide", f.IsLaptop ? "Battery Analyzer" : (string)null);
+                "Open the guide", f.IsLaptop ? "Battery Analyzer" : null);
             guideCta.PrimaryAction = delegate { Links.Open(this, Parts.GuideUrl()); };
             guideCta.SecondaryAction = delegate { Links.Open(this, AppInfo.SiteUrl("/battery-analyzer")); };
         }
@@ -702,9 +702,9 @@ namespace LanmeLio.Lifespan
             // on a point.
             if (pts.Any(delegate(SavedCheck p) { return p.BatteryHealth != null; }))
                 series.Add(new ChartSeries("Battery health, %", Palette.Green,
-                    pts.Select(delegate(SavedCheck p) { return p.BatteryHealth == null ? double.NaN : (double)p.BatteryHealth.Value; }).ToList()));
+                    pts.Select(delegate(SavedCheck p) { return p.BatteryHealth == null ? double.NaN : p.BatteryHealth.Value; }).ToList()));
             series.Add(new ChartSeries("Condition score", Palette.Indigo,
-                pts.Select(delegate(SavedCheck p) { return p.Score == null ? double.NaN : (double)p.Score.Value; }).ToList()));
+                pts.Select(delegate(SavedCheck p) { return p.Score == null ? double.NaN : p.Score.Value; }).ToList()));
             chart.SetData(series, pts.Select(delegate(SavedCheck p) { return p.Time.ToString("MMM yy", C); }).ToList());
             chart.SetLines(facts.IsLaptop ? new ChartLine[] { new ChartLine(LifeModel.BatteryReplaceAt, "battery due", Palette.Amber) } : null);
         }

@@ -36,7 +36,7 @@ namespace LanmeLio.Lifespan
         {
             var s = new SavedCheck
             {
-                Id = System.Guid.NewGuid().ToString("N"),
+                Id = Guid.NewGuid().ToString("N"),
                 Time = f.Now,
                 Verdict = a.Headline,
                 Life = a.LifeText,
@@ -81,9 +81,9 @@ namespace LanmeLio.Lifespan
             return s;
         }
 
-        public LanmeLio.Kit.JsonObject ToJson()
+        public JsonObject ToJson()
         {
-            return new LanmeLio.Kit.JsonObject
+            return new JsonObject
             {
                 { "id", Id },
                 { "time", Time.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) },
@@ -115,7 +115,7 @@ namespace LanmeLio.Lifespan
 
             // A missing id gets a fresh one on every load until the history is written again.
             // Delete still works within the run.
-            s.Id = Json.Str(o, "id") ?? System.Guid.NewGuid().ToString("N");
+            s.Id = Json.Str(o, "id") ?? Guid.NewGuid().ToString("N");
             s.Time = when;
             s.Verdict = Json.Str(o, "verdict");
             s.Life = Json.Str(o, "life");
@@ -225,7 +225,7 @@ namespace LanmeLio.Lifespan
 
         private bool SaveHistory()
         {
-            var root = new LanmeLio.Kit.JsonObject();
+            var root = new JsonObject();
             root.Add("version", 1);
             root.Add("checks", checks.Select(c => (object)c.ToJson()).ToArray());
             return Write(HistoryFile, Json.Serialize(root, true));
@@ -254,7 +254,7 @@ namespace LanmeLio.Lifespan
                 catch (System.IO.IOException e) { KitProgram.LogError(e); return false; }
                 catch (UnauthorizedAccessException e) { KitProgram.LogError(e); return false; }
             }
-            var o = new LanmeLio.Kit.JsonObject();
+            var o = new JsonObject();
             o.Add("year", a.Year);
             o.Add("esu", a.Esu);
             o.Add("countCrashes", a.CountCrashes);
