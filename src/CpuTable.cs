@@ -7,7 +7,7 @@ namespace LanmeLio.Lifespan
 {
     internal static class CpuTable
     {
-        private const RegexOptions I = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+        private const RegexOptions IgnoreCaseInvariant = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
 
         public static CpuFacts Parse(string name)
         {
@@ -73,15 +73,15 @@ namespace LanmeLio.Lifespan
             if (g.Success)
             {
                 string num = g.Groups[2].Value, suffix = g.Groups[3].Value;
-                int six = int.Parse(num, CultureInfo.InvariantCulture);
+                int model = int.Parse(num, CultureInfo.InvariantCulture);
                 // Five digits, or four starting with 1, give a two-digit generation ("12700" is
                 // 12, "1135" is 11). Otherwise the first digit is the generation ("7200" is 7).
                 int gen = num.Length == 5 || num[0] == '1' ? int.Parse(num.Substring(0, 2), CultureInfo.InvariantCulture) : num[0] - '0';
                 // Generation 8 and later are Yes. Among generation 7, only the x-suffixed 7800 and
                 // up are Yes, and the exact 7820hq is Unknown. Everything older is No.
                 CpuSupport s = gen >= 8 ? CpuSupport.Yes
-                    : gen == 7 && suffix.StartsWith("x", StringComparison.Ordinal) && six >= 7800 ? CpuSupport.Yes
-                    : gen == 7 && six == 7820 && suffix == "hq" ? CpuSupport.Unknown
+                    : gen == 7 && suffix.StartsWith("x", StringComparison.Ordinal) && model >= 7800 ? CpuSupport.Yes
+                    : gen == 7 && model == 7820 && suffix == "hq" ? CpuSupport.Unknown
                     : CpuSupport.No;
                 Set(f, Ordinal(gen) + " gen Intel Core", IntelCoreYear(gen, suffix), s, false);
                 return;
@@ -90,8 +90,8 @@ namespace LanmeLio.Lifespan
             if (g.Success)
             {
                 int series = g.Groups[1].Value[0] - '0';
-                int? y2 = series == 3 ? 2026 : series == 2 ? 2025 : series == 1 ? 2024 : default(int?);
-                Set(f, "Intel Core (Series " + series + ")", y2, CpuSupport.Yes, false); return;
+                int? y = series == 3 ? 2026 : series == 2 ? 2025 : series == 1 ? 2024 : default(int?);
+                Set(f, "Intel Core (Series " + series + ")", y, CpuSupport.Yes, false); return;
             }
             g = Regex.Match(n, @"\bm[357]-(\d)\d{3}y");
             if (g.Success)
@@ -158,8 +158,8 @@ namespace LanmeLio.Lifespan
             // suffix starting with h is the high-power mobile line. Any other suffix (u, g, y...)
             // is low-power. For example, generation 11 with "g7" gives 2020, while "11800h" gives
             // 2021.
-            bool k = s.Length == 0 || s[0] == 'k' || s[0] == 'f' || s[0] == 't' || s[0] == 's' || s[0] == 'x';
-            bool h = s.Length > 0 && s[0] == 'h';
+            bool desktop = s.Length == 0 || s[0] == 'k' || s[0] == 'f' || s[0] == 't' || s[0] == 's' || s[0] == 'x';
+            bool highPower = s.Length > 0 && s[0] == 'h';
             switch (gen)
             {
                 case 2: return 2011;
@@ -167,14 +167,14 @@ namespace LanmeLio.Lifespan
                 case 4: return 2013;
                 case 5: return 2015;
                 case 6: return 2015;
-                case 7: return k || h ? 2017 : 2016;
-                case 8: return h ? 2018 : 2017;
-                case 9: return k ? 2018 : 2019;
-                case 10: return k || h ? 2020 : 2019;
-                case 11: return k || h ? 2021 : 2020;
-                case 12: return k ? 2021 : 2022;
-                case 13: return k ? 2022 : 2023;
-                case 14: return k ? 2023 : 2024;
+                case 7: return desktop || highPower ? 2017 : 2016;
+                case 8: return highPower ? 2018 : 2017;
+                case 9: return desktop ? 2018 : 2019;
+                case 10: return desktop || highPower ? 2020 : 2019;
+                case 11: return desktop || highPower ? 2021 : 2020;
+                case 12: return desktop ? 2021 : 2022;
+                case 13: return desktop ? 2022 : 2023;
+                case 14: return desktop ? 2023 : 2024;
                 // Generation 1 and anything above 14 have no year.
                 default: return null;
             }
@@ -326,19 +326,19 @@ namespace LanmeLio.Lifespan
         public static string Short(string name)
         {
             if (string.IsNullOrWhiteSpace(name)) return null;
-            string s = Regex.Replace(name, @"\((R|TM)\)", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            string s = Regex.Replace(name, @"\((R|TM)\)", "", IgnoreCaseInvariant);
             s = Regex.Replace(s, @"\s*@.*$", "");
-            s = Regex.Replace(s, @"\s+(with|w/)\s+Radeon.*$", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-            s = Regex.Replace(s, @"\s+\S+-Core\s+Processor.*$", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-            s = Regex.Replace(s, @"\s+Processor\s*$", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            s = Regex.Replace(s, @"\s+(with|w/)\s+Radeon.*$", "", IgnoreCaseInvariant);
+            s = Regex.Replace(s, @"\s+\S+-Core\s+Processor.*$", "", IgnoreCaseInvariant);
+            s = Regex.Replace(s, @"\s+Processor\s*$", "", IgnoreCaseInvariant);
             s = Regex.Replace(s, @"\s*,.*$", "");
-            s = Regex.Replace(s, @"\s+RADEON\s+R\d.*$", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-            s = Regex.Replace(s, @"\bCPU\b", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            s = Regex.Replace(s, @"\s+RADEON\s+R\d.*$", "", IgnoreCaseInvariant);
+            s = Regex.Replace(s, @"\bCPU\b", "", IgnoreCaseInvariant);
             // The "Nth Gen" prefix is removed before the vendor, because the vendor rule is
             // anchored at the start. So "11th Gen Intel(R) Core(TM) i5-1135G7 @ 2.40GHz" becomes
             // "Core i5-1135G7".
-            s = Regex.Replace(s, @"^\s*\d{1,2}th\s+Gen\s+", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-            s = Regex.Replace(s, @"^\s*(Intel|AMD)\s+", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            s = Regex.Replace(s, @"^\s*\d{1,2}th\s+Gen\s+", "", IgnoreCaseInvariant);
+            s = Regex.Replace(s, @"^\s*(Intel|AMD)\s+", "", IgnoreCaseInvariant);
             while (s.Contains("  ")) s = s.Replace("  ", " ");
             s = s.Trim();
             // If every rule strips the whole name, the trimmed input is returned instead of an

@@ -35,10 +35,10 @@ namespace LanmeLio.Lifespan
                  : a.Verdict == Verdict.Upgrade ? 2
                  : a.Verdict == Verdict.ReplaceSoon ? 3 : -1;
             tone = step == 0 ? Tone.Good : step == 1 || step == 2 ? Tone.Warn : step == 3 ? Tone.Bad : Tone.Neutral;
-            PartResult rush = a.Part(PartId.Drive);
+            PartResult drive = a.Part(PartId.Drive);
             // A drive marked urgent turns the icon and highlight red even when the verdict is
             // Keep, so the card never shows a calm green beside a failing drive.
-            if (rush != null && rush.Urgent) tone = Tone.Bad;
+            if (drive != null && drive.Urgent) tone = Tone.Bad;
             note = "An estimate, not a prediction of a failure. There is no official lifespan: this app works with "
                    + LifeModel.ServiceText(isLaptop) + (isLaptop ? " for laptops" : " for desktops")
                    + " as its own assumption. Keep a backup.";

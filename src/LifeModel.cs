@@ -311,18 +311,18 @@ namespace LanmeLio.Lifespan
         public static double? Health(IEnumerable<BatteryPack> packs)
         {
             // Combined across packs rather than judging the worst one, because what Windows calls one battery can be several.
-            double d = 0, fl = 0;
+            double design = 0, full = 0;
             foreach (var b in packs)
             {
                 if (b.DesignMWh == null || b.FullMWh == null || b.DesignMWh.Value <= 0) { continue; }
-                d += b.DesignMWh.Value;
+                design += b.DesignMWh.Value;
                 // Capped at the design value so that a pack reporting more than new can't lift the
                 // total above 100%.
-                fl += Math.Min(b.FullMWh.Value, b.DesignMWh.Value);
+                full += Math.Min(b.FullMWh.Value, b.DesignMWh.Value);
             }
             // Example: packs of 50,000/40,000 and 30,000/30,000 mWh give 70,000 / 80,000 = 87.5%.
             // Null when no pack has usable design and full values.
-            return d <= 0 ? (double?)null : fl / d * 100.0;
+            return design <= 0 ? (double?)null : full / design * 100.0;
         }
 
         public static int BatteryScore(double health)
@@ -346,18 +346,17 @@ namespace LanmeLio.Lifespan
                 p.Why = "Windows doesn't see a battery in this laptop. It may be removed, disconnected or dead, so there is nothing to measure.";
                 return p;
             }
-            double? hh = Health(f.Batteries);
-            if (hh == null) { p.Value = "capacity not reported"; p.Why = "The battery doesn't report its capacity to Windows, so its wear can't be calculated."; return p; }
-            double health = hh.Value;
+            double? combined = Health(f.Batteries);
+            if (combined == null) { p.Value = "capacity not reported"; p.Why = "The battery doesn't report its capacity to Windows, so its wear can't be calculated."; return p; }
+            double health = combined.Value;
 
             // The oldest manufacture date among the packs sets the age, and it is null when none
             // is dated.
             var dated = f.Batteries.Where(b => b.Manufactured != null).Select(b => b.Manufactured).OrderBy(d => d).FirstOrDefault();
-            double? months = dated != null ? AgeModel.Years(dated.Value, f.Now) : (age.Known ? age.Mid : (double?)null);
-            // The value here is in years, from AgeModel.Years. Wear per year is the capacity lost
-            // divided by that age, kept within 3 to 40. With no date at all, 8 per year is
-            // assumed. Example: 85% after 3 years gives 5 per year.
-            double loss = months != null ? Clamp((100 - health) / Math.Max(months.Value, 0.5), 3.0, 40.0) : 8.0;
+            double? years = dated != null ? AgeModel.Years(dated.Value, f.Now) : (age.Known ? age.Mid : (double?)null);
+            // Wear per year is the capacity lost divided by that age, kept within 3 to 40. With no
+            // date at all, 8 per year is assumed. Example: 85% after 3 years gives 5 per year.
+            double loss = years != null ? Clamp((100 - health) / Math.Max(years.Value, 0.5), 3.0, 40.0) : 8.0;
             int cycles = f.Batteries.Max(b => b.Cycles ?? 0);
 
             if (health < BatteryReplaceAt)
@@ -380,10 +379,10 @@ namespace LanmeLio.Lifespan
             var units = f.Batteries.Where(b => b.DesignMWh != null && b.FullMWh != null).ToList();
             // Health being non-null means at least one pack has both values, so this list is not
             // empty here. Watt-hours are shown only when no pack reports relative units.
-            bool all = units.All(b => !b.RelativeUnits);
-            double now = units.Sum(b => (double)b.FullMWh.Value) / 1000.0, full = units.Sum(b => (double)b.DesignMWh.Value) / 1000.0;
-            string whole = all ? (f.Batteries.Count > 1 ? "The " + f.Batteries.Count + " batteries together hold " : "It holds ") + Fmt.WattHours(now) + " of the original "
-                               + Fmt.WattHours(full) + ". " : "";
+            bool inWattHours = units.All(b => !b.RelativeUnits);
+            double fullWh = units.Sum(b => (double)b.FullMWh.Value) / 1000.0, designWh = units.Sum(b => (double)b.DesignMWh.Value) / 1000.0;
+            string whole = inWattHours ? (f.Batteries.Count > 1 ? "The " + f.Batteries.Count + " batteries together hold " : "It holds ") + Fmt.WattHours(fullWh) + " of the original "
+                               + Fmt.WattHours(designWh) + ". " : "";
             if (health < BatteryReplaceAt)
             { p.Why = whole + "Below 60% the running time is short and sudden shutdowns can happen. It is a part you can replace."; }
             else if (health < 80)

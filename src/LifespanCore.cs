@@ -380,7 +380,7 @@ namespace LanmeLio.Lifespan {
                 t.AppendLine("Calculator. " + calc.Headline);
                 t.AppendLine("- Repair: " + calc.RepairText + " over " + calc.RepairYears.ToString("0.#", CultureInfo.InvariantCulture) + " years");
                 t.AppendLine("- New one: " + calc.NewText + " over " + calc.NewYears.ToString("0.#", CultureInfo.InvariantCulture) + " years");
-                foreach (var n2 in calc.Notes) t.AppendLine("- " + n2);
+                foreach (var note in calc.Notes) t.AppendLine("- " + note);
             }
             t.AppendLine();
             t.AppendLine("An estimate, not a prediction of a failure. Windows support dates checked on " + LifeModel.Date(WindowsSupport.CheckedOn) + ".");

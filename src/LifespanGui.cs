@@ -72,15 +72,15 @@ namespace LanmeLio.Lifespan
             get { return new[] { quote, price, repairYears, newYears }; }
         }
 
-        public void Load(string q, string p, string ry, string ny, bool laptop, string newFooter)
+        public void Load(string quoteText, string priceText, string repairYearsText, string newYearsText, bool laptop, string newFooter)
         {
             // Set before the texts so their TextChanged handlers do not start the timer. A null
             // argument leaves that field's current text as it is.
             loading = true;
-            if (q != null) quote.Box.Text = q;
-            if (p != null) price.Box.Text = p;
-            if (ry != null) repairYears.Box.Text = ry;
-            if (ny != null) newYears.Box.Text = ny;
+            if (quoteText != null) quote.Box.Text = quoteText;
+            if (priceText != null) price.Box.Text = priceText;
+            if (repairYearsText != null) repairYears.Box.Text = repairYearsText;
+            if (newYearsText != null) newYears.Box.Text = newYearsText;
             loading = false;
 
             exceptions = Calculator.WhenItDoesNotApply(laptop);
@@ -351,15 +351,15 @@ namespace LanmeLio.Lifespan
             // The columns take 32%, 25% and 25%. The last takes the remainder, including
             // truncation, so they fill the width exactly. For example, width 601 gives 192, 150,
             // 150 and 109.
-            int lbl = (int)(area.Width * 0.32);
-            int col = (int)(area.Width * 0.25);
-            int chg = (int)(area.Width * 0.25);
-            int rest = area.Width - lbl - col - chg;
+            int labelW = (int)(area.Width * 0.32);
+            int thenW = (int)(area.Width * 0.25);
+            int nowW = (int)(area.Width * 0.25);
+            int changeW = area.Width - labelW - thenW - nowW;
             int y = area.Top;
 
-            Ui.TextFit(g, thenTitle, T.SmallBold, Palette.Muted, area.Left + lbl, y + T.S(6), col - T.S(8));
-            Ui.TextFit(g, "Now", T.SmallBold, Palette.Muted, area.Left + lbl + col, y + T.S(6), chg - T.S(8));
-            Ui.TextFit(g, "Change", T.SmallBold, Palette.Muted, area.Left + lbl + col + chg, y + T.S(6), rest);
+            Ui.TextFit(g, thenTitle, T.SmallBold, Palette.Muted, area.Left + labelW, y + T.S(6), thenW - T.S(8));
+            Ui.TextFit(g, "Now", T.SmallBold, Palette.Muted, area.Left + labelW + thenW, y + T.S(6), nowW - T.S(8));
+            Ui.TextFit(g, "Change", T.SmallBold, Palette.Muted, area.Left + labelW + thenW + nowW, y + T.S(6), changeW);
             y += RowHeight;
 
             foreach (CompareRow row in rows)
@@ -367,14 +367,14 @@ namespace LanmeLio.Lifespan
                 // A separator is drawn above every row, including the first, under the header.
                 using (Pen line = new Pen(Palette.Track, 1)) g.DrawLine(line, area.Left, y, area.Right, y);
                 int top = y + (RowHeight - Ui.Measure("A", T.Small).Height) / 2;
-                Ui.TextFit(g, row.Label, T.Small, Palette.Muted, area.Left, top, lbl - T.S(8));
-                Ui.TextFit(g, row.Then, T.Small, Palette.Text, area.Left + lbl, top, col - T.S(8));
-                Ui.TextFit(g, row.Now, T.SmallBold, Palette.Text, area.Left + lbl + col, top, chg - T.S(8));
+                Ui.TextFit(g, row.Label, T.Small, Palette.Muted, area.Left, top, labelW - T.S(8));
+                Ui.TextFit(g, row.Then, T.Small, Palette.Text, area.Left + labelW, top, thenW - T.S(8));
+                Ui.TextFit(g, row.Now, T.SmallBold, Palette.Text, area.Left + labelW + thenW, top, nowW - T.S(8));
                 // Change may be null. Tone.Neutral falls back to the muted colour instead of a tone's
                 // ink.
                 Ui.TextFit(g, row.Change ?? "", T.SmallBold,
                     row.Tone == Tone.Neutral ? Palette.Muted : Palette.Ink(row.Tone),
-                    area.Left + lbl + col + chg, top, rest);
+                    area.Left + labelW + thenW + nowW, top, changeW);
                 y += RowHeight;
             }
         }

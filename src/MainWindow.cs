@@ -302,16 +302,16 @@ namespace LanmeLio.Lifespan
             RenderAge(f, r);
             RenderAnswers(f, r);
 
-            string replace = Years(Calculator.DefaultRepairYears(r));
+            string repairDefault = Years(Calculator.DefaultRepairYears(r));
             // The repair-years field is refilled with the model's default only if it is empty or
             // still holds the default filled in last time. A value the user typed is kept, and
             // null is passed for it, as for quote and price.
             bool keepRepair = calculator.RepairYears.Length == 0 || calculator.RepairYears == lastRepairYears;
-            calculator.Load(null, null, keepRepair ? replace : null,
+            calculator.Load(null, null, keepRepair ? repairDefault : null,
                 calculator.NewYears.Length == 0 ? Years(Calculator.DefaultNewYears(f.IsLaptop)) : null, f.IsLaptop,
                 f.Demo ? "The amounts here are sample numbers for the demo, not real prices." : "Nothing you type here is sent anywhere. It is saved on this PC only if you tick \"Remember my answers\".");
             // Remembering the default lets the next Reassess tell it apart from a user edit.
-            if (keepRepair) lastRepairYears = replace;
+            if (keepRepair) lastRepairYears = repairDefault;
             Calculate();
 
             RenderHistory();
