@@ -8,11 +8,11 @@ using Xunit;
 
 namespace LanmeLio.Lifespan.Tests
 {
-    // One test for each job of shared/jobs.md, through the window or the program as its users start it.
+    // One test for each job of the program, through the window or the program as its users start it.
     public class JobTests
     {
         [Fact]
-        public void J01_CheckThisPcShowsTheDescribedMachine()
+        public void CheckThisPcShowsTheDescribedMachine()
         {
             using (Session ui = Session.Open("--data", Started.TempDir()))
             {
@@ -37,7 +37,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J02_DemoShowsItsVerdictAndSwitchesToThisPc()
+        public void DemoShowsItsVerdictAndSwitchesToThisPc()
         {
             using (Session ui = Session.Open("--demo"))
             {
@@ -59,7 +59,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J03_AnswersChangeTheEstimateAndAreRemembered()
+        public void AnswersChangeTheEstimateAndAreRemembered()
         {
             string data = Started.TempDir();
             using (Session ui = Session.Open("--data", data))
@@ -85,7 +85,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J04_CalculatorAdvisesAndSaysWhatItCantRead()
+        public void CalculatorAdvisesAndSaysWhatItCantRead()
         {
             using (Session ui = Session.Open("--demo"))
             {
@@ -99,7 +99,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J05_SavedChecksFillTheHistoryFileAndTheChart()
+        public void SavedChecksFillTheHistoryFileAndTheChart()
         {
             string data = Started.TempDir();
             using (Session ui = Session.Open("--data", data))
@@ -116,7 +116,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J06_CompareAnotherCheckAndDeleteItAfterConfirming()
+        public void CompareAnotherCheckAndDeleteItAfterConfirming()
         {
             using (Session ui = Session.Open("--demo"))
             {
@@ -137,7 +137,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J07_ExportWritesTheSummary()
+        public void ExportWritesTheSummary()
         {
             string file = Path.Combine(Started.TempDir(), "summary.txt");
             Assert.Equal(0, Started.Run("--demo", "--background", "--export", file));
@@ -147,7 +147,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J08_CopySummaryPutsTheReportOnTheClipboard()
+        public void CopySummaryPutsTheReportOnTheClipboard()
         {
             using (Session ui = Session.Open("--demo"))
             {
@@ -158,7 +158,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J09_ALinkThatCantOpenIsShown()
+        public void ALinkThatCantOpenIsShown()
         {
             // This machine has no browser, so opening the battery shop fails and says so.
             using (Session ui = Session.Open("--demo"))
@@ -171,7 +171,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J10_CaptureSavesThePageFromTheNamedCard()
+        public void CaptureSavesThePageFromTheNamedCard()
         {
             string all = Started.TempDir(), calculator = Started.TempDir();
             Assert.Equal(0, Started.Run("--demo", "--capture", all));
@@ -186,7 +186,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J11_SelfTestWritesItsLogAndReturnsItsFailures()
+        public void SelfTestWritesItsLogAndReturnsItsFailures()
         {
             string log = Path.Combine(Started.TempDir(), "selftest.log");
             int failures = Started.Run("--selftest", log);
@@ -196,7 +196,7 @@ namespace LanmeLio.Lifespan.Tests
         }
 
         [Fact]
-        public void J12_AFailedCheckOffersTryAgainAndTheDemo()
+        public void AFailedCheckOffersTryAgainAndTheDemo()
         {
             // A processor name whose digits aren't ASCII makes the processor table throw inside the check.
             string machine = Path.Combine(Started.TempDir(), "odd.json");
